@@ -1,7 +1,7 @@
 /*
  * Holds the user's saved preferences together with their defaults. Orientation and Theme are
  * stored as the names of enum members rather than the enums themselves, so whoever reads them must
- * parse the string back. Each instance gets its own new HotKeyBinding.
+ * parse the string back. Each instance gets its own new HotKeyConfig.
  */
 namespace SolneRo.Models;
 
@@ -31,5 +31,10 @@ public class AppSettings
     public double AutoHideMargin { get; set; } = 3;
     public double AnimMs { get; set; } = 180;
     public double CornerRadius { get; set; } = 16;
-    public HotKeyBinding HotKey { get; set; } = new();
+    public HotKeyConfig HotKey { get; set; } = new();
+    public SlideEdge Edge { get; set; } = SlideEdge.Left;
+    /// <summary>The monitor the panel opens on; null means the primary one.</summary>
+    public string? MonitorDeviceName { get; set; }
+    public string PanelTitle { get; set; } = "SolneRo";
+    public List<LauncherSection> SectionOrder { get; set; } = new();
 }
