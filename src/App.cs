@@ -75,7 +75,7 @@ public partial class App : Application
         // the settings window takes effect without rebuilding the view model.
         _sliderVm = new SliderViewModel(_settingsService, _icons, _launcher, () =>
         {
-            if (_settings.CloseOnLaunch) _slider.Close(saveRatio: true);
+            if (_settings.CloseOnLaunch) _slider.Close(animated: true);
         });
         _slider.DataContext = _sliderVm;
         _slider.ApplySearchMode(_settings.AlwaysShowSearch);
@@ -219,7 +219,7 @@ public partial class App : Application
 
         if (_slider.IsOpen)
         {
-            _slider.Close(saveRatio: true);
+            _slider.Close(animated: true);
             return;
         }
 
