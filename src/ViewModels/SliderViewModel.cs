@@ -96,9 +96,10 @@ public sealed class SliderViewModel : ObservableObject
     public void QuickAdd(LauncherItem item)
     {
         var items = _settings.LoadItems();
-        // The new item goes to the end of its section. Its Order is the count of stored items in
-        // the same section, e.g. three existing files give Order 3.
-        item.Order = items.Count(i => i.Kind.Section() == item.Kind.Section());
+        // The new item goes to the end of its section. Its Order is one past the highest stored
+        // Order in the same section, e.g. files at 0, 2 and 5 give Order 6; an empty section gives 0.
+        item.Order = items.Where(i => i.Kind.Section() == item.Kind.Section())
+            .Select(i => i.Order + 1).DefaultIfEmpty(0).Max();
         items.Add(item);
         _settings.SaveItems(items);
         Reload();
@@ -134,28 +135,37 @@ public sealed class SliderViewModel : ObservableObject
         var items = _settings.LoadItems();
         // Each id's position becomes its Order. Ids that are not found are skipped, and items not
         // listed keep their old Order. Unlike the other edit methods this one does not call
-        // Reload, so the displayed groups are not rebuilt.
+        // Reload, so the displayed groups are not rebuilt; the saved list becomes the cache that
+        // search rebuilds groups from.
         for (var i = 0; i < orderedIds.Count; i++)
         {
             var target = items.FirstOrDefault(x => x.Id == orderedIds[i]);
             if (target is not null) target.Order = i;
         }
         _settings.SaveItems(items);
+        _allItems = items;
     }
 
     /// <summary>등록된 URL 항목의 파비콘을 백그라운드에서 받고, 저장 후 목록을 갱신해 아이콘이 나타나게 한다.</summary>
-    private void FetchFaviconAsync(LauncherItem item, List<LauncherItem> items)
+    private void FetchFaviconAsync(LauncherItem item)
     {
         // The blocking download runs on a thread-pool thread, not the UI thread. The fetched path
-        // is written into the list object passed in, and that whole list is saved. Reload goes
-        // through Dispatcher.Invoke because it rebuilds the bound Groups collection.
+        // is written into a fresh copy of the stored list on the UI thread, where the edits run,
+        // so an edit made during the download is kept; an item removed meanwhile is not saved
+        // back. Reload goes through Dispatcher.Invoke because it rebuilds the bound Groups collection.
         Task.Run(() =>
         {
             var iconPath = _favicon.TryFetch(item.Target);
             if (string.IsNullOrEmpty(iconPath)) return; // 받지 못하면 기본 웹 글리프를 유지
-            item.IconPath = iconPath;
-            _settings.SaveItems(items);
-            Application.Current?.Dispatcher.Invoke(Reload);
+            Application.Current?.Dispatcher.Invoke(() =>
+            {
+                var items = _settings.LoadItems();
+                var target = items.FirstOrDefault(i => i.Id == item.Id);
+                if (target is null) return;
+                target.IconPath = iconPath;
+                _settings.SaveItems(items);
+                Reload();
+            });
         });
     }
 
@@ -213,7 +223,7 @@ public sealed class SliderViewModel : ObservableObject
             // false for an id already attempted, so each id is tried once.
             if (item.Kind != LauncherItemKind.Url || !string.IsNullOrEmpty(item.IconPath)) continue;
             if (!_faviconTried.Add(item.Id)) continue;
-            FetchFaviconAsync(item, _allItems);
+            FetchFaviconAsync(item);
         }
     }
 
