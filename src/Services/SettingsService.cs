@@ -1,7 +1,6 @@
 /*
  * Keeps the settings and the launcher items as two JSON files in a per-user data folder
- * (%APPDATA%\SolneRo). A missing or unreadable file gives the defaults or an empty list. Writes
- * are serialized by a lock, because the favicon download saves items from a worker thread.
+ * (%APPDATA%\SolneRo). A missing or unreadable file gives the defaults or an empty list.
  */
 using System.IO;
 using System.Text.Json;
@@ -17,8 +16,6 @@ public sealed class SettingsService
         WriteIndented = true,
         Converters = { new JsonStringEnumConverter() }
     };
-
-    private readonly object _lock = new();
 
     public SettingsService(string? dataDirectory = null)
     {
@@ -44,7 +41,7 @@ public sealed class SettingsService
     {
         try
         {
-            lock (_lock) return JsonSerializer.Deserialize<T>(File.ReadAllText(path), Json);
+            return JsonSerializer.Deserialize<T>(File.ReadAllText(path), Json);
         }
         catch (Exception ex) when (ex is IOException or JsonException or UnauthorizedAccessException)
         {
@@ -54,7 +51,6 @@ public sealed class SettingsService
 
     private void Write<T>(string path, T value)
     {
-        var text = JsonSerializer.Serialize(value, Json);
-        lock (_lock) File.WriteAllText(path, text);
+        File.WriteAllText(path, JsonSerializer.Serialize(value, Json));
     }
 }
