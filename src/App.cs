@@ -32,7 +32,7 @@ public partial class App : Application
     private LauncherService _launcher = null!;
 
     private SliderViewModel _sliderVm = null!;
-    private SolneRo.Models.AppSettings _settings = new();
+    private AppSettings _settings = new();
     private SliderWindow? _slider;
     private SettingsWindow? _settingsWindow;
     private SingleInstanceService? _instance;
@@ -94,10 +94,9 @@ public partial class App : Application
             _settings.PanelRatio = ratio;
             _settingsService.SaveSettings(_settings);
         };
-        var slider = _slider;
         // EnsureHandle creates the native window handle without showing the panel, so the hotkey
         // can attach to it before the panel is first opened.
-        var hwnd = new WindowInteropHelper(slider).EnsureHandle();
+        var hwnd = new WindowInteropHelper(_slider).EnsureHandle();
 
         _tray = new TrayIconService();
         _tray.ToggleRequested += ToggleSlider;
@@ -132,7 +131,7 @@ public partial class App : Application
             blocking = true;  // 블로킹 화면이라 옛 버전 알림은 생략
             // The failure dialog is queued rather than shown here, so it appears after OnStartup
             // has finished.
-            Dispatcher.BeginInvoke((Action)UpdateDialog.ShowUpdateFailed);
+            Dispatcher.BeginInvoke(UpdateDialog.ShowUpdateFailed);
         }
         else if (e.Args.Any(a => a.Equals("--updated", StringComparison.OrdinalIgnoreCase)))
         {
@@ -246,7 +245,7 @@ public partial class App : Application
         _settingsWindow.Activate();
     }
 
-    private void OnSettingsSaved(SolneRo.Models.AppSettings settings)
+    private void OnSettingsSaved(AppSettings settings)
     {
         // The old settings are kept only so the previous hotkey can be registered again.
         var previous = _settings;
