@@ -19,7 +19,7 @@ namespace SolneRo.ViewModels;
 
 public sealed class SliderViewModel : ObservableObject
 {
-    private readonly SettingsService _settings;
+    private readonly SettingsService _settingsService;
     private readonly IconExtractor _icons;
     private readonly LauncherService _launcher;
     private readonly FaviconService _favicon;
@@ -82,12 +82,12 @@ public sealed class SliderViewModel : ObservableObject
     /// <summary>이미 한 번 시도한 항목(파비콘이 없는 제공처에 매번 네트워크 시도하는 것을 방지).</summary>
     private readonly HashSet<string> _faviconTried = new();
 
-    public SliderViewModel(SettingsService settings, IconExtractor icons, LauncherService launcher, Action onLaunched)
+    public SliderViewModel(SettingsService settingsService, IconExtractor icons, LauncherService launcher, Action onLaunched)
     {
-        _settings = settings;
+        _settingsService = settingsService;
         _icons = icons;
         _launcher = launcher;
-        _favicon = new FaviconService(settings.DataDirectory);
+        _favicon = new FaviconService(settingsService.DataDirectory);
         _onLaunched = onLaunched;
         Reload();
     }
@@ -95,13 +95,13 @@ public sealed class SliderViewModel : ObservableObject
     /// <summary>트레이 메뉴 "현재 실행 중 창 추가" — 설정 창을 거치지 않고 기존 저장 구조에 바로 넣는다.</summary>
     public void QuickAdd(LauncherItem item)
     {
-        var items = _settings.LoadItems();
+        var items = _settingsService.LoadItems();
         // The new item goes to the end of its section. Its Order is one past the highest stored
         // Order in the same section, e.g. files at 0, 2 and 5 give Order 6; an empty section gives 0.
         item.Order = items.Where(i => i.Kind.Section() == item.Kind.Section())
             .Select(i => i.Order + 1).DefaultIfEmpty(0).Max();
         items.Add(item);
-        _settings.SaveItems(items);
+        _settingsService.SaveItems(items);
         Reload();
     }
 
@@ -110,29 +110,29 @@ public sealed class SliderViewModel : ObservableObject
     {
         // Blank names and unknown ids return without saving or reloading.
         if (string.IsNullOrWhiteSpace(newTitle)) return;
-        var items = _settings.LoadItems();
+        var items = _settingsService.LoadItems();
         var target = items.FirstOrDefault(i => i.Id == id);
         if (target is null) return;
         target.Title = newTitle.Trim();
-        _settings.SaveItems(items);
+        _settingsService.SaveItems(items);
         Reload();
     }
 
     /// <summary>항목을 목록에서 삭제하고 저장한다.</summary>
     public void RemoveItem(string id)
     {
-        var items = _settings.LoadItems();
+        var items = _settingsService.LoadItems();
         // Removes every item with that id. An unknown id still saves and reloads the unchanged
         // list.
         items.RemoveAll(i => i.Id == id);
-        _settings.SaveItems(items);
+        _settingsService.SaveItems(items);
         Reload();
     }
 
     /// <summary>드래그 앤 드롭으로 재배치된 항목 순서를 영구 저장.</summary>
     public void PersistSectionOrder(IReadOnlyList<string> orderedIds)
     {
-        var items = _settings.LoadItems();
+        var items = _settingsService.LoadItems();
         // Each id's position becomes its Order. Ids that are not found are skipped, and items not
         // listed keep their old Order. Unlike the other edit methods this one does not call
         // Reload, so the displayed groups are not rebuilt; the saved list becomes the cache that
@@ -142,7 +142,7 @@ public sealed class SliderViewModel : ObservableObject
             var target = items.FirstOrDefault(x => x.Id == orderedIds[i]);
             if (target is not null) target.Order = i;
         }
-        _settings.SaveItems(items);
+        _settingsService.SaveItems(items);
         _allItems = items;
     }
 
@@ -159,11 +159,11 @@ public sealed class SliderViewModel : ObservableObject
             if (string.IsNullOrEmpty(iconPath)) return; // 받지 못하면 기본 웹 글리프를 유지
             Application.Current?.Dispatcher.Invoke(() =>
             {
-                var items = _settings.LoadItems();
+                var items = _settingsService.LoadItems();
                 var target = items.FirstOrDefault(i => i.Id == item.Id);
                 if (target is null) return;
                 target.IconPath = iconPath;
-                _settings.SaveItems(items);
+                _settingsService.SaveItems(items);
                 Reload();
             });
         });
@@ -198,8 +198,8 @@ public sealed class SliderViewModel : ObservableObject
         // Runs after every edit and after each favicon arrives. Both stores are re-read from
         // SettingsService here, replacing the cached item list that search filters.
         _icons.Invalidate();
-        _allItems = _settings.LoadItems();
-        var settings = _settings.LoadSettings();
+        _allItems = _settingsService.LoadItems();
+        var settings = _settingsService.LoadSettings();
         PanelTitle = string.IsNullOrWhiteSpace(settings.PanelTitle) ? "SolneRo" : settings.PanelTitle;
         // A null SectionOrder becomes an empty list, and the loop below then appends all three
         // sections in File, Folder, Url order.
