@@ -22,8 +22,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using System.Windows.Media.Effects;
-using System.Windows.Documents;
 using SolneRo.Models;
 using SolneRo.Services;
 using SolneRo.ViewModels;
@@ -391,7 +389,7 @@ public partial class SliderWindow : Window
         // The WrapPanel inherits its DataContext from the inner ItemsControl that represents one
         // group, which is how the group of the pressed tile is found.
         _dragPanel = FindWrapPanel(_dragButton);
-        _dragGroup = (_dragPanel as FrameworkElement)?.DataContext as LauncherGroupVm;
+        _dragGroup = _dragPanel?.DataContext as LauncherGroupVm;
     }
 
     private void RootPanel_PreviewMouseMove(object sender, MouseEventArgs e)
@@ -948,32 +946,32 @@ public partial class SliderWindow : Window
         switch (edge)
         {
             case SlideEdge.Right:
-                ResizeGrip.HorizontalAlignment = System.Windows.HorizontalAlignment.Left;
-                ResizeGrip.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
+                ResizeGrip.HorizontalAlignment = HorizontalAlignment.Left;
+                ResizeGrip.VerticalAlignment = VerticalAlignment.Stretch;
                 ResizeGrip.Width = 6;
                 ResizeGrip.Height = double.NaN;
-                ResizeGrip.Cursor = System.Windows.Input.Cursors.SizeWE;
+                ResizeGrip.Cursor = Cursors.SizeWE;
                 break;
             case SlideEdge.Left:
-                ResizeGrip.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
-                ResizeGrip.VerticalAlignment = System.Windows.VerticalAlignment.Stretch;
+                ResizeGrip.HorizontalAlignment = HorizontalAlignment.Right;
+                ResizeGrip.VerticalAlignment = VerticalAlignment.Stretch;
                 ResizeGrip.Width = 6;
                 ResizeGrip.Height = double.NaN;
-                ResizeGrip.Cursor = System.Windows.Input.Cursors.SizeWE;
+                ResizeGrip.Cursor = Cursors.SizeWE;
                 break;
             case SlideEdge.Top:
-                ResizeGrip.VerticalAlignment = System.Windows.VerticalAlignment.Bottom;
-                ResizeGrip.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
+                ResizeGrip.VerticalAlignment = VerticalAlignment.Bottom;
+                ResizeGrip.HorizontalAlignment = HorizontalAlignment.Stretch;
                 ResizeGrip.Height = 6;
                 ResizeGrip.Width = double.NaN;
-                ResizeGrip.Cursor = System.Windows.Input.Cursors.SizeNS;
+                ResizeGrip.Cursor = Cursors.SizeNS;
                 break;
             case SlideEdge.Bottom:
-                ResizeGrip.VerticalAlignment = System.Windows.VerticalAlignment.Top;
-                ResizeGrip.HorizontalAlignment = System.Windows.HorizontalAlignment.Stretch;
+                ResizeGrip.VerticalAlignment = VerticalAlignment.Top;
+                ResizeGrip.HorizontalAlignment = HorizontalAlignment.Stretch;
                 ResizeGrip.Height = 6;
                 ResizeGrip.Width = double.NaN;
-                ResizeGrip.Cursor = System.Windows.Input.Cursors.SizeNS;
+                ResizeGrip.Cursor = Cursors.SizeNS;
                 break;
         }
     }
@@ -1121,7 +1119,7 @@ public partial class SliderWindow : Window
                 Source = item.Icon,
                 Width = 36,
                 Height = 36,
-                HorizontalAlignment = System.Windows.HorizontalAlignment.Center,
+                HorizontalAlignment = HorizontalAlignment.Center,
                 Opacity = item.Missing ? 0.4 : 1.0
             };
             RenderOptions.SetBitmapScalingMode(image, BitmapScalingMode.HighQuality);
@@ -1150,8 +1148,8 @@ public partial class SliderWindow : Window
                 Child = stack,
                 SnapsToDevicePixels = true,
                 UseLayoutRounding = true,
-                HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
-                VerticalAlignment = System.Windows.VerticalAlignment.Top
+                HorizontalAlignment = HorizontalAlignment.Left,
+                VerticalAlignment = VerticalAlignment.Top
             };
 
             // Popup은 WPF Effect(DropShadow)를 지원하지 않아 그림자는 우하단 오프셋으로 흉내낸다
@@ -1162,8 +1160,8 @@ public partial class SliderWindow : Window
                 CornerRadius = new CornerRadius(10),
                 Background = new SolidColorBrush(Color.FromArgb(0x40, 0, 0, 0)),
                 Margin = new Thickness(2, 3, 0, 0),
-                HorizontalAlignment = System.Windows.HorizontalAlignment.Left,
-                VerticalAlignment = System.Windows.VerticalAlignment.Top,
+                HorizontalAlignment = HorizontalAlignment.Left,
+                VerticalAlignment = VerticalAlignment.Top,
                 IsHitTestVisible = false
             };
 
@@ -1263,8 +1261,8 @@ public partial class SliderWindow : Window
                     e.Handled = true;
                     break;
                 case Key.Enter:
-                    if (focusedBtn.DataContext is LauncherItemVm vm2)
-                        vm2.LaunchCommand.Execute(null);
+                    if (focusedBtn.DataContext is LauncherItemVm vm)
+                        vm.LaunchCommand.Execute(null);
                     e.Handled = true;
                     break;
             }
