@@ -267,10 +267,9 @@ public partial class SettingsWindow : Window
     private void HotKeyBorder_MouseDown(object sender, MouseButtonEventArgs e)
     {
         // The mouse event is marked handled, and focus is set later through the dispatcher, after
-        // this mouse input finishes processing. The cast gives the lambda the delegate type that
-        // BeginInvoke requires.
+        // this mouse input finishes processing.
         e.Handled = true;
-        Dispatcher.BeginInvoke((System.Func<IInputElement?>)(() => Keyboard.Focus(HotKeyBorder)));
+        Dispatcher.BeginInvoke(() => Keyboard.Focus(HotKeyBorder));
     }
 
     private void HotKeyBorder_GotFocus(object sender, RoutedEventArgs e)

@@ -53,7 +53,7 @@ public partial class UpdateDialog : Window
         catch
         {
             var result = MessageBox.Show(
-                $"자동 업데이트에 실패했습니다.\n최신 설치 파일을 받아 수동으로 설치할까요?",
+                "자동 업데이트에 실패했습니다.\n최신 설치 파일을 받아 수동으로 설치할까요?",
                 "업데이트", MessageBoxButton.YesNo, MessageBoxImage.Warning);
             if (result == MessageBoxResult.Yes)
             {
