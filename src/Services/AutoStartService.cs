@@ -7,7 +7,7 @@ using Microsoft.Win32;
 namespace SolneRo.Services;
 
 /// <summary>
-/// HKCU Run 키로 Windows 부팅 시 자동 실행(MVP 권장 방식; Task Scheduler는 후순위).
+/// HKCU Run 키로 Windows 부팅 시 자동 실행.
 /// </summary>
 public sealed class AutoStartService
 {
